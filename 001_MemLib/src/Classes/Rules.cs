@@ -13,9 +13,10 @@ namespace MemLib.Classes
         {
             using (var db = new CurrentContext())
             {
+                var applicationId = MemApplication.Get(db).ApplicationId;
                 var rule =
                     db.aspnet_Rules.SingleOrDefault(
-                        d => d.ApplicationId == MemApplication.Get(db).ApplicationId && d.RuleName == ruleName);
+                        d => d.ApplicationId == applicationId && d.RuleName == ruleName);
                 // A missing rule is a silent no-op, so callers cannot tell that nothing changed.
                 if (rule != null)
                 {
@@ -106,11 +107,12 @@ namespace MemLib.Classes
         {
             using (var db = new CurrentContext())
             {
+                var applicationId = MemApplication.Get(db).ApplicationId;
                 // Returns null when no rule in the current application has this name. It throws
                 // when more than one does.
                 return
                     db.aspnet_Rules.SingleOrDefault(
-                        d => d.ApplicationId == MemApplication.Get(db).ApplicationId && d.RuleName == ruleName);
+                        d => d.ApplicationId == applicationId && d.RuleName == ruleName);
             }
         }
 
@@ -118,9 +120,10 @@ namespace MemLib.Classes
         {
             using (var db = new CurrentContext())
             {
+                var applicationId = MemApplication.Get(db).ApplicationId;
                 return
                     db.aspnet_Rules.Where(
-                        d => d.ApplicationId == MemApplication.Get(db).ApplicationId && d.RuleName == ruleName).Count() > 0;
+                        d => d.ApplicationId == applicationId && d.RuleName == ruleName).Count() > 0;
             }
         }
 
@@ -323,11 +326,12 @@ namespace MemLib.Classes
         {
             using (var db = new CurrentContext())
             {
+                var applicationId = MemApplication.Get(db).ApplicationId;
                 // SingleOrDefault throws if two rules in this application share the name. Renaming
                 // to a name that already exists sets up that failure for later name lookups.
                 var rule =
                     db.aspnet_Rules.SingleOrDefault(
-                        d => d.ApplicationId == MemApplication.Get(db).ApplicationId && d.RuleName == ruleName);
+                        d => d.ApplicationId == applicationId && d.RuleName == ruleName);
                 if (rule != null)
                 {
                     rule.RuleName = newRuleName;

@@ -1,0 +1,14 @@
+DROP PROCEDURE IF EXISTS aspnet_Membership_ChangeUserName;
+DROP PROCEDURE IF EXISTS aspnet_Membership_ChangeRoleName;
+DROP PROCEDURE IF EXISTS aspnet_GetProfileElement;
+DROP PROCEDURE IF EXISTS aspnet_GetProfileElementString;
+DROP PROCEDURE IF EXISTS aspnet_GetProfileElementBinary;
+DROP PROCEDURE IF EXISTS aspnet_GetUsers;
+DROP PROCEDURE IF EXISTS aspnet_GetUsersInGroups;
+DROP PROCEDURE IF EXISTS aspnet_GetUsersInRoles;
+DROP PROCEDURE IF EXISTS aspnet_GetUsersInRules;
+DROP PROCEDURE IF EXISTS aspnet_GetGroupParents;
+DROP PROCEDURE IF EXISTS aspnet_GetInheritedUserGroups;
+DROP PROCEDURE IF EXISTS aspnet_GetInheritedRuleGroups;
+DROP PROCEDURE IF EXISTS aspnet_GetInheritedRoleGroups;
+DROP PROCEDURE IF EXISTS aspnet_UsersInRoles_IsUserInRole;

@@ -1,0 +1,5 @@
+CREATE TABLE aspnet_RulesInGroups (
+    RuleId uniqueidentifier NOT NULL REFERENCES aspnet_Rules (RuleId),
+    GroupId uniqueidentifier NOT NULL REFERENCES aspnet_Groups (GroupId),
+    PRIMARY KEY (RuleId, GroupId)
+)
