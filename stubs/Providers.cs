@@ -48,12 +48,17 @@ namespace Stubs
             return Run(connectionString, c => c.ExecuteNonQuery(), sql, arguments);
         }
 
+        public static object Scalar(string connectionString, string sql, params object[] arguments)
+        {
+            return Run(connectionString, c => c.ExecuteScalar(), sql, arguments);
+        }
+
         /// <summary>
         /// The id of the application, created when it is missing, as the real providers do.
         /// </summary>
         public static Guid ApplicationId(string connectionString, string applicationName)
         {
-            object id = Run(connectionString, c => c.ExecuteScalar(),
+            object id = Scalar(connectionString,
                 "SELECT ApplicationId FROM aspnet_Applications WHERE LoweredApplicationName = LOWER(@ApplicationName)", "@ApplicationName", applicationName);
             if (id != null)
                 return (Guid)id;
@@ -66,7 +71,7 @@ namespace Stubs
 
         public static object UserId(string connectionString, string applicationName, string userName)
         {
-            return Run(connectionString, c => c.ExecuteScalar(), "SELECT u.UserId FROM aspnet_Users u" + OfApplication,
+            return Scalar(connectionString, "SELECT u.UserId FROM aspnet_Users u" + OfApplication,
                 "@ApplicationName", applicationName, "@UserName", userName);
         }
     }
@@ -120,7 +125,7 @@ namespace Stubs
             MembershipUser user = GetUser(username, false);
             if (user == null || !user.IsApproved || user.IsLockedOut)
                 return false;
-            object stored = Store.Run(connectionString, c => c.ExecuteScalar(), "SELECT Password FROM aspnet_Membership WHERE UserId = @UserId", "@UserId", user.ProviderUserKey);
+            object stored = Store.Scalar(connectionString, "SELECT Password FROM aspnet_Membership WHERE UserId = @UserId", "@UserId", user.ProviderUserKey);
             return password == (string)stored;
         }
 
