@@ -20,6 +20,7 @@ namespace MemLib.Utility
             parameters.GenerateInMemory = true;
 
             CompilerResults results = objParserC.CompileAssemblyFromSource(parameters, new string[] { src });
+            objParserC.Dispose();
             if (results.Errors.HasErrors)
             {
                 foreach (CompilerError err in results.Errors)

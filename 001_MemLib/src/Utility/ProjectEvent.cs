@@ -97,19 +97,19 @@ namespace MemLib.Utility
 
         public string GetRequestInfo()
         {
-            var info = this.GetRequestInfo();
+            var info = this.RequestInformation.RequestUrl;
             return info;
         }
 
         public string GetThreadInfo()
         {
-            var info = this.GetThreadInfo();
+            var info = this.ThreadInformation.ThreadID.ToString();
             return info;
         }
 
         public string GetProcessInfo()
         {
-            var info = this.GetProcessInfo();
+            var info = this.ProcessInformation.ProcessName;
             return info;
         }
 
