@@ -105,16 +105,16 @@ namespace MemLib.Classes
                 // The lookup compares ApplicationName exactly rather than LoweredApplicationName,
                 // so whether a differently cased name matches depends on the database collation.
                 // SingleOrDefault throws if more than one row matches.
-                MemLib.DAL.aspnet_Application v = db.aspnet_Applications.SingleOrDefault(d => d.ApplicationName == applicationName);
+                MemLib.DAL.aspnet_Application application = db.aspnet_Applications.SingleOrDefault(d => d.ApplicationName == applicationName);
 
-                if (v != null)
+                if (application != null)
                 {
                     // ApplicationName and LoweredApplicationName are set together so the lowered
                     // copy always matches the new name.
-                    v.ApplicationName = newApplicationName;
-                    v.LoweredApplicationName = newApplicationName.ToLower();
-                    v.Description = description;
-                    v.CanExecCode = canExecCode;
+                    application.ApplicationName = newApplicationName;
+                    application.LoweredApplicationName = newApplicationName.ToLower();
+                    application.Description = description;
+                    application.CanExecCode = canExecCode;
                     db.SubmitChanges();
                     return true;
                 }

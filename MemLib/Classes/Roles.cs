@@ -293,7 +293,7 @@ namespace MemLib.Classes
                     .Join(
                     db.aspnet_Users,
                     d => d.ug.UserId,
-                    r => r.UserId,
+                    u => u.UserId,
                     (d, u) => new { d, u }
                     )
                     .Where(d => d.u.ApplicationId == applicationId)

@@ -65,11 +65,11 @@ namespace MemLib.Classes
                 return
                     (from grg in
                          (from i in dc.aspnet_GetInheritedRuleGroups(ruleId).ToList()
-                          join rg in dc.aspnet_UsersInGroups on i.GroupId equals rg.GroupId
-                          select new {i, ug = rg})
-                     join r in dc.aspnet_Users on grg.ug.UserId equals r.UserId
-                     where r.ApplicationId == applicationId
-                     select new InheritedUser(r.UserId, r.UserName, grg.i.GroupId, grg.i.GroupName)).ToList();
+                          join ug in dc.aspnet_UsersInGroups on i.GroupId equals ug.GroupId
+                          select new {i, ug})
+                     join u in dc.aspnet_Users on grg.ug.UserId equals u.UserId
+                     where u.ApplicationId == applicationId
+                     select new InheritedUser(u.UserId, u.UserName, grg.i.GroupId, grg.i.GroupName)).ToList();
 
             }
         }

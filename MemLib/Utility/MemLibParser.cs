@@ -14,13 +14,13 @@ namespace MemLib.Utility
         {
             error = string.Empty;
 
-            CodeDomProvider objParserC = new CSharpCodeProvider();
+            CodeDomProvider codeProvider = new CSharpCodeProvider();
             CompilerParameters parameters = new CompilerParameters(ResourceUtility.GetAppReferences());
 
             parameters.GenerateInMemory = true;
 
-            CompilerResults results = objParserC.CompileAssemblyFromSource(parameters, new string[] { src });
-            objParserC.Dispose();
+            CompilerResults results = codeProvider.CompileAssemblyFromSource(parameters, new string[] { src });
+            codeProvider.Dispose();
             if (results.Errors.HasErrors)
             {
                 foreach (CompilerError err in results.Errors)
@@ -42,9 +42,9 @@ namespace MemLib.Utility
 
                 Type type = objAssembly.GetExportedTypes()[0];
 
-                object objType = type.GetConstructor(Type.EmptyTypes).Invoke(new object[] { });
+                object instance = type.GetConstructor(Type.EmptyTypes).Invoke(new object[] { });
 
-               return type.GetMethod( method.ToString() ).Invoke(objType, parameters);
+               return type.GetMethod( method.ToString() ).Invoke(instance, parameters);
             }
             catch(Exception ex)
             {
