@@ -349,7 +349,7 @@ namespace DorreNor
 
                     //запуск обозревателя
                     System.Threading.Thread.Sleep(TimeSpan.FromSeconds(10));
-                    System.Diagnostics.Process.Start("IExplore.exe", url);
+                    Process.Start("IExplore.exe", url);
                 }
                 catch (Exception)
                 {

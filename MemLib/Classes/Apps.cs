@@ -24,7 +24,7 @@ namespace MemLib.Classes
         /// Gets an application record by its application ID
         /// </summary>
         /// <returns>The application record if it exists, otherwise null</returns>
-        public static MemLib.DAL.aspnet_Application GetApp(System.Guid applicationId)
+        public static aspnet_Application GetApp(Guid applicationId)
         {
             using (CurrentContext db = new CurrentContext())
                 return db.aspnet_Applications.SingleOrDefault(d => d.ApplicationId == applicationId);
@@ -34,7 +34,7 @@ namespace MemLib.Classes
         /// Gets an application record by its application name
         /// </summary>
         /// <returns>The application record if it exists, otherwise null</returns>
-        public static MemLib.DAL.aspnet_Application GetApp(System.String applicationName)
+        public static aspnet_Application GetApp(String applicationName)
         {
             using (CurrentContext db = new CurrentContext())
                 return (from d in db.aspnet_Applications where d.ApplicationName == applicationName select d).SingleOrDefault();
@@ -44,7 +44,7 @@ namespace MemLib.Classes
         /// Checks if an app exists in the system based on its application ID
         /// </summary>
         /// <returns>True if the application exists, otherwise False</returns>
-        public static Boolean AppExists(System.Guid applicationId)
+        public static Boolean AppExists(Guid applicationId)
         {
             using (CurrentContext db = new CurrentContext())
                 return (from d in db.aspnet_Applications where d.ApplicationId == applicationId select d).Count() > 0;
@@ -54,7 +54,7 @@ namespace MemLib.Classes
         /// Checks if an app exists in the system based on its application name
         /// </summary>
         /// <returns>True if the application exists, otherwise False</returns>
-        public static Boolean AppExists(System.String applicationName)
+        public static Boolean AppExists(String applicationName)
         {
             using (CurrentContext db = new CurrentContext())
                 return (from d in db.aspnet_Applications where d.ApplicationName == applicationName select d).Count() > 0;
@@ -69,7 +69,7 @@ namespace MemLib.Classes
         /// pseudo-overwrites if the applicationName and the id are different or an exception being thrown otherwise.
         /// </remarks>
         /// <returns>The generated ID for the application</returns>
-        public static Guid CreateApp(System.String applicationName, System.String description, Boolean canExecCode)
+        public static Guid CreateApp(String applicationName, String description, Boolean canExecCode)
         {
             using (CurrentContext db = new CurrentContext())
             {
@@ -98,14 +98,14 @@ namespace MemLib.Classes
         /// Method to update an existing application record in the database. If the record is not found the method will return false.
         /// </summary>
         /// <returns>True if record is found and updates, othwerise False</returns>
-        public static Boolean UpdateApp(System.String applicationName, System.String newApplicationName, System.String description, Boolean canExecCode)
+        public static Boolean UpdateApp(String applicationName, String newApplicationName, String description, Boolean canExecCode)
         {
             using (CurrentContext db = new CurrentContext())
             {
                 // The lookup compares ApplicationName exactly rather than LoweredApplicationName,
                 // so whether a differently cased name matches depends on the database collation.
                 // SingleOrDefault throws if more than one row matches.
-                MemLib.DAL.aspnet_Application application = db.aspnet_Applications.SingleOrDefault(d => d.ApplicationName == applicationName);
+                aspnet_Application application = db.aspnet_Applications.SingleOrDefault(d => d.ApplicationName == applicationName);
 
                 if (application != null)
                 {
@@ -143,7 +143,7 @@ namespace MemLib.Classes
         /// Note: Any relations to the application must be deleted before this call will work.
         /// </remarks>
         /// <returns>The number of rows that were deleted, in this case 1 if the app is found, otherwise presumably 0</returns>
-        public static Int32 DeleteApp(System.String applicationName)
+        public static Int32 DeleteApp(String applicationName)
         {
             using (CurrentContext db = new CurrentContext())
                 return db.Delete<aspnet_Application>(db.aspnet_Applications.Where(d => d.ApplicationName == applicationName));

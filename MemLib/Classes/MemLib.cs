@@ -49,9 +49,7 @@ namespace MemLib.Classes.Views
       {
         using (DAL.CurrentContext context = new DAL.CurrentContext())
         {
-          {
-            return Get(context);
-          }
+          return Get(context);
         }
       }
     }

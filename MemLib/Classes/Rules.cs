@@ -350,9 +350,7 @@ namespace MemLib.Classes
         {
             using (var db = new CurrentContext())
             {
-                List<aspnet_GetUsersInRulesResult> result =
-                    db.aspnet_GetUsersInRules(MemApplication.Current.ApplicationId).ToList();
-                return result;
+                return db.aspnet_GetUsersInRules(MemApplication.Current.ApplicationId).ToList();
             }
         }
     }

@@ -97,20 +97,17 @@ namespace MemLib.Utility
 
         public string GetRequestInfo()
         {
-            var info = this.RequestInformation.RequestUrl;
-            return info;
+            return this.RequestInformation.RequestUrl;
         }
 
         public string GetThreadInfo()
         {
-            var info = this.ThreadInformation.ThreadID.ToString();
-            return info;
+            return this.ThreadInformation.ThreadID.ToString();
         }
 
         public string GetProcessInfo()
         {
-            var info = this.ProcessInformation.ProcessName;
-            return info;
+            return this.ProcessInformation.ProcessName;
         }
 
         public override void FormatCustomEventDetails(WebEventFormatter formatter)
